@@ -74,7 +74,7 @@ namespace DbModule {
       if (r.hatchId > Enum.GetValues(typeof(Hatches)).Cast<int>().Max())
         r.hatchId = Enum.GetValues(typeof(Hatches)).Cast<int>().Max();
       foreach (var o in elem.SelectToken("thicknessList").Values<double>())        //Assumed in mm!
-        r.thicknessList.Add(o);                                                    //Must convert later to m!
+        r.thicknessList.Add(o / 1000);                                             //Converted to m
       return r;
     }
 

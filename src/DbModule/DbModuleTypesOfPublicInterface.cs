@@ -44,7 +44,7 @@ namespace DbModule
   public class DbMaterial : DbObject
   {
     /// <summary>
-    /// The decoder fills this straight from the reply, whose values are in mm.
+    /// The decoder converts the reply's values, which are in mm, to m.
     /// </summary>
     public List<double> thicknessList;      //In m definiert
     public double lambda;
