@@ -22,7 +22,8 @@ class DbServer {
         var reader = new BinaryReader(pipe);
         byte[] request;
         while((request = reader.ReadBytes(6)).Length == 6) {
-          var payload = Encoding.UTF8.GetBytes(Pick(db.Value<JArray>(kinds[request[4]]), kinds[request[4]]).ToString());
+          var kind = kinds[request[4]];
+          var payload = Encoding.UTF8.GetBytes(Pick(db.Value<JArray>(kind), kind).ToString());
           var frame = new byte[payload.Length + 5];
           BitConverter.GetBytes(frame.Length).CopyTo(frame, 0);
           frame[4] = request[4];
