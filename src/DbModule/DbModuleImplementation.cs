@@ -135,7 +135,7 @@ namespace DbModule {
     /// null when the reply reports an error or anything throws, so callers cannot tell a cancelled
     /// selection from a failure.
     /// </summary>
-    public DbObject SelectDbObject(Entities entity, String initialDdIb) {
+    public DbObject SelectDbObject(Entities entity, String initialDbId) {
       JObject j;
       try {
         connectToEvebi();
@@ -164,7 +164,7 @@ namespace DbModule {
         return null;
       }
     }
-    public Byte[] MakePictureFromConstruction(string dataId, double dpi = 300, double width_mm = 100, double height_mm = 100) {
+    public Byte[] MakePictureFromConstruction(string dbId, double dpi = 300, double width_mm = 100, double height_mm = 100) {
       return null;
     }
   }
