@@ -4,7 +4,6 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Security.Principal;
 using System.Windows.Forms;
-using DbModule;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
